@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.Contracts;
+using System.Linq;
+using System.Runtime.Caching;
+
+namespace RobotRules.Cache
+{
+    /// <summary>
+    /// Implements ICache over a named System.Runtime.Caching.MemoryCache, keyed by the absolute URI
+    /// of each address.
+    /// </summary>
+    internal class MemoryCache : ICache
+    {
+        #region Member Variables
+
+        private bool _disposed;
+        /// <summary>
+        /// This is an absolute point in time, computed once at construction, so every entry shares
+        /// the same expiry moment however late it was added.
+        /// </summary>
+        private readonly DateTimeOffset _cacheTimeout;
+        private readonly System.Runtime.Caching.MemoryCache _memoryCache;
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Stores the cached lines together with the UTC time they were stored, so GetDate reports
+        /// when an entry was written rather than when it expires.
+        /// </summary>
+        private struct MemoryCacheValue
+        {
+            public string[] Value { get; private set; }
+
+            public DateTime Date { get; private set; }
+
+            public MemoryCacheValue( string[] value )
+                : this()
+            {
+                Value = value;
+                // Stamped on each Add or Update, so replacing an entry also refreshes its date.
+                Date = DateTime.UtcNow;
+            }
+        }
+
+        #endregion
+
+        #region Construction
+
+        public MemoryCache() { }
+
+        /// <summary>
+        /// A timeout of one hour means all entries expire one hour after this constructor runs, not
+        /// one hour after each insert.
+        /// </summary>
+        public MemoryCache( TimeSpan cacheTimeout )
+        {
+            _memoryCache = new System.Runtime.Caching.MemoryCache( "RobotRules" );
+            _cacheTimeout = DateTimeOffset.Now.Add( cacheTimeout );
+        }
+
+        #endregion
+
+        #region Cache Implementations
+
+        public void Add( Uri url, string[] content )
+        {
+            Contract.Requires<ArgumentNullException>( url != null, "url cannot be null" );
+            Contract.Requires<ArgumentException>( content != null && content.Length > 0, "content cannot be null or empty" );
+
+            // MemoryCache.Add does not replace an existing key, so adding a URI that is already
+            // cached keeps the old lines and the old date. Use Update to overwrite.
+            _memoryCache.Add( url.AbsoluteUri, new MemoryCacheValue( content ), _cacheTimeout );
+        }
+
+        public void Delete( Uri url )
+        {
+            Contract.Requires<ArgumentNullException>( url != null, "url cannot be null" );
+
+            // Removing a key that is not present has no effect.
+            _memoryCache.Remove( url.AbsoluteUri );
+        }
+
+        public DateTime? GetDate( Uri url )
+        {
+            Contract.Requires<ArgumentNullException>( url != null, "url cannot be null" );
+
+            // Entries past the shared expiry are returned as null, so an expired URI reads the
+            // same as one never added.
+            var value = _memoryCache.Get( url.AbsoluteUri );
+
+            if ( value != null )
+            {
+                var memCacheValue = (MemoryCacheValue)value;
+                return memCacheValue.Date;
+            }
+
+            return null;
+        }
+
+        public void Update( Uri url, string[] content )
+        {
+            Contract.Requires<ArgumentNullException>( url != null, "url cannot be null" );
+            Contract.Requires<ArgumentException>( content != null && content.Length > 0, "content cannot be null or empty" );
+
+            // Set inserts or overwrites, so Update also works for a URI that is not yet cached.
+            _memoryCache.Set( url.AbsoluteUri, new MemoryCacheValue( content ), new CacheItemPolicy { AbsoluteExpiration = _cacheTimeout } );
+        }
+
+        public bool Exists( Uri url )
+        {
+            Contract.Requires<ArgumentNullException>( url != null, "url cannot be null" );
+
+            // A true result does not guarantee a later GetFile returns lines, because the entry
+            // can expire between the two calls.
+            var exists = _memoryCache.Contains( url.AbsoluteUri );
+
+            return exists;
+        }
+
+        public string[] GetFile( Uri url )
+        {
+            Contract.Requires<ArgumentNullException>( url != null, "url cannot be null" );
+
+            var value = _memoryCache.Get( url.AbsoluteUri );
+
+            if ( value != null )
+            {
+                var memCacheValue = (MemoryCacheValue)value;
+                return memCacheValue.Value;
+            }
+
+            // Null means the URI is absent or expired. Stored content is never empty because Add
+            // and Update require at least one element.
+            return null;
+        }
+
+        public void Clear()
+        {
+            // ReSharper disable InconsistentlySynchronizedField
+
+            lock ( this )
+            {
+                // Keys are copied into a list first so that removing entries does not happen while
+                // the cache is being enumerated.
+                var items = _memoryCache.Select( kvp => kvp.Key ).ToList();
+
+                foreach ( var cacheItem in items )
+                    _memoryCache.Remove( cacheItem );
+            }
+
+            // ReSharper restore InconsistentlySynchronizedField
+        }
+
+        #endregion
+
+        #region Implement IDisposable
+
+        public void Dispose()
+        {
+            Dispose( true );
+            GC.SuppressFinalize( this );
+        }
+
+        protected virtual void Dispose( bool dispose )
+        {
+            // The flag makes repeated Dispose calls release the underlying cache only once.
+            if ( dispose && !_disposed )
+            {
+                _disposed = true;
+                _memoryCache.Dispose();
+            }
+        }
+
+        #endregion
+    }
+}
