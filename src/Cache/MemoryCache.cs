@@ -67,8 +67,8 @@ namespace RobotRules.Cache
 
         public void Add( Uri url, string[] content )
         {
-            Contract.Requires<ArgumentNullException>( url != null, "url cannot be null" );
-            Contract.Requires<ArgumentException>( content != null && content.Length > 0, "content cannot be null or empty" );
+            if ( url == null ) throw new ArgumentNullException( "url cannot be null" );
+            if ( !( content != null && content.Length > 0 ) ) throw new ArgumentException( "content cannot be null or empty" );
 
             // MemoryCache.Add does not replace an existing key, so adding a URI that is already
             // cached keeps the old lines and the old date. Use Update to overwrite.
@@ -77,7 +77,7 @@ namespace RobotRules.Cache
 
         public void Delete( Uri url )
         {
-            Contract.Requires<ArgumentNullException>( url != null, "url cannot be null" );
+            if ( url == null ) throw new ArgumentNullException( "url cannot be null" );
 
             // Removing a key that is not present has no effect.
             _memoryCache.Remove( url.AbsoluteUri );
@@ -85,7 +85,7 @@ namespace RobotRules.Cache
 
         public DateTime? GetDate( Uri url )
         {
-            Contract.Requires<ArgumentNullException>( url != null, "url cannot be null" );
+            if ( url == null ) throw new ArgumentNullException( "url cannot be null" );
 
             // Entries past the shared expiry are returned as null, so an expired URI reads the
             // same as one never added.
@@ -102,8 +102,8 @@ namespace RobotRules.Cache
 
         public void Update( Uri url, string[] content )
         {
-            Contract.Requires<ArgumentNullException>( url != null, "url cannot be null" );
-            Contract.Requires<ArgumentException>( content != null && content.Length > 0, "content cannot be null or empty" );
+            if ( url == null ) throw new ArgumentNullException( "url cannot be null" );
+            if ( !( content != null && content.Length > 0 ) ) throw new ArgumentException( "content cannot be null or empty" );
 
             // Set inserts or overwrites, so Update also works for a URI that is not yet cached.
             _memoryCache.Set( url.AbsoluteUri, new MemoryCacheValue( content ), new CacheItemPolicy { AbsoluteExpiration = _cacheTimeout } );
@@ -111,7 +111,7 @@ namespace RobotRules.Cache
 
         public bool Exists( Uri url )
         {
-            Contract.Requires<ArgumentNullException>( url != null, "url cannot be null" );
+            if ( url == null ) throw new ArgumentNullException( "url cannot be null" );
 
             // A true result does not guarantee a later GetFile returns lines, because the entry
             // can expire between the two calls.
@@ -122,7 +122,7 @@ namespace RobotRules.Cache
 
         public string[] GetFile( Uri url )
         {
-            Contract.Requires<ArgumentNullException>( url != null, "url cannot be null" );
+            if ( url == null ) throw new ArgumentNullException( "url cannot be null" );
 
             var value = _memoryCache.Get( url.AbsoluteUri );
 

@@ -9,49 +9,52 @@ namespace RobotRules.Cache
     /// </summary>
     class NoCache :ICache
     {
-        public void Add(Uri url, string content)
+        public void Add(Uri url, string[] content)
         {
-            Contract.Requires<ArgumentNullException>(url != null, "url cannot be null");
-            // IsNullOrWhiteSpace already rejects null and empty, so the Length check adds nothing;
-            // whitespace-only content also fails.
-            Contract.Requires<ArgumentException>(!string.IsNullOrWhiteSpace(content) && content.Length != 0, "content cannot be null or empty");
+            if (url == null) throw new ArgumentNullException("url cannot be null");
+            // The same check as MemoryCache: a null array or one with no lines is rejected.
+            if (!(content != null && content.Length > 0)) throw new ArgumentException("content cannot be null or empty");
         }
 
         public void Delete(Uri url)
         {
-            Contract.Requires<ArgumentNullException>(url != null, "url cannot be null");
+            if (url == null) throw new ArgumentNullException("url cannot be null");
 
         }
 
         public DateTime? GetDate(Uri url)
         {
-            Contract.Requires<ArgumentNullException>(url != null, "url cannot be null");
+            if (url == null) throw new ArgumentNullException("url cannot be null");
             // Null means no stored date.
             return null;
         }
 
-        public void Update(Uri url, string content)
+        public void Update(Uri url, string[] content)
         {
-            Contract.Requires<ArgumentNullException>(url != null, "url cannot be null");
-            Contract.Requires<ArgumentException>(!string.IsNullOrWhiteSpace(content) && content.Length != 0, "content cannot be null or empty");
+            if (url == null) throw new ArgumentNullException("url cannot be null");
+            if (!(content != null && content.Length > 0)) throw new ArgumentException("content cannot be null or empty");
         }
 
 
         public bool Exists(Uri url)
         {
-            Contract.Requires<ArgumentNullException>(url != null, "url cannot be null");
+            if (url == null) throw new ArgumentNullException("url cannot be null");
             return false;
         }
 
         public string[] GetFile(Uri url)
         {
-            Contract.Requires<ArgumentNullException>(url != null, "url cannot be null");
+            if (url == null) throw new ArgumentNullException("url cannot be null");
             // Callers may rely on a non-null array, so an empty array stands for no file.
             Contract.Ensures(Contract.Result<string[]>() != null);
             return new string[0];
         }
 
         public void Clear()
+        {
+        }
+
+        public void Dispose()
         {
         }
     }
