@@ -16,10 +16,9 @@ namespace RobotRules.Cache
 
         private bool _disposed;
         /// <summary>
-        /// This is an absolute point in time, computed once at construction, so every entry shares
-        /// the same expiry moment however late it was added.
+        /// How long each entry is kept after it is added or updated.
         /// </summary>
-        private readonly DateTimeOffset _cacheTimeout;
+        private readonly TimeSpan _cacheTimeout;
         private readonly System.Runtime.Caching.MemoryCache _memoryCache;
 
         #endregion
@@ -52,13 +51,12 @@ namespace RobotRules.Cache
         public MemoryCache() { }
 
         /// <summary>
-        /// A timeout of one hour means all entries expire one hour after this constructor runs, not
-        /// one hour after each insert.
+        /// A timeout of one hour means each entry expires one hour after it was added or updated.
         /// </summary>
         public MemoryCache( TimeSpan cacheTimeout )
         {
             _memoryCache = new System.Runtime.Caching.MemoryCache( "RobotRules" );
-            _cacheTimeout = DateTimeOffset.Now.Add( cacheTimeout );
+            _cacheTimeout = cacheTimeout;
         }
 
         #endregion
@@ -72,7 +70,7 @@ namespace RobotRules.Cache
 
             // MemoryCache.Add does not replace an existing key, so adding a URI that is already
             // cached keeps the old lines and the old date. Use Update to overwrite.
-            _memoryCache.Add( url.AbsoluteUri, new MemoryCacheValue( content ), _cacheTimeout );
+            _memoryCache.Add( url.AbsoluteUri, new MemoryCacheValue( content ), DateTimeOffset.Now.Add( _cacheTimeout ) );
         }
 
         public void Delete( Uri url )
@@ -87,8 +85,8 @@ namespace RobotRules.Cache
         {
             if ( url == null ) throw new ArgumentNullException( "url cannot be null" );
 
-            // Entries past the shared expiry are returned as null, so an expired URI reads the
-            // same as one never added.
+            // Entries past their expiry are returned as null, so an expired URI reads the same as
+            // one never added.
             var value = _memoryCache.Get( url.AbsoluteUri );
 
             if ( value != null )
@@ -106,7 +104,7 @@ namespace RobotRules.Cache
             if ( !( content != null && content.Length > 0 ) ) throw new ArgumentException( "content cannot be null or empty" );
 
             // Set inserts or overwrites, so Update also works for a URI that is not yet cached.
-            _memoryCache.Set( url.AbsoluteUri, new MemoryCacheValue( content ), new CacheItemPolicy { AbsoluteExpiration = _cacheTimeout } );
+            _memoryCache.Set( url.AbsoluteUri, new MemoryCacheValue( content ), new CacheItemPolicy { AbsoluteExpiration = DateTimeOffset.Now.Add( _cacheTimeout ) } );
         }
 
         public bool Exists( Uri url )
