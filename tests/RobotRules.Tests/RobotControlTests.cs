@@ -19,7 +19,9 @@ namespace RobotRules.Tests
             + "Crawl-delay: 5\n"
             + "Disallow: /\n"
             + "Allow: /public\n"
-            + "Disallow: /public/*.pdf$\n";
+            + "Disallow: /public/*.pdf$\n"
+            + "Disallow: /tie\n"
+            + "Allow: /tie\n";
 
         [Fact]
         public void IsAllowedFollowsTheTokenRecordElseTheStarRecord()
@@ -32,11 +34,12 @@ namespace RobotRules.Tests
                 Assert.True( token.IsAllowed( server.Page( "public/page" ) ) );
                 Assert.False( token.IsAllowed( server.Page( "public/a/doc.pdf" ) ) );
                 Assert.True( token.IsAllowed( server.Page( "public/doc.pdf?view=1" ) ) );
+                Assert.True( token.IsAllowed( server.Page( "tie/page" ) ) );
                 Assert.True( token.IsAllowed( server.Page( "robots.txt" ) ) );
 
                 Assert.False( other.IsAllowed( server.Page( "private/page" ) ) );
                 Assert.True( other.IsAllowed( server.Page( "other" ) ) );
-                Assert.Equal( 6, server.Requests );
+                Assert.Equal( 7, server.Requests );
             }
         }
 
@@ -97,10 +100,8 @@ namespace RobotRules.Tests
             foreach ( var userAgent in new[] { null, "", "Test Bot", "TestBot/1.0", "Bot\t" } )
             {
                 var error = Assert.Throws<InvalidUserAgentException>( () => new RobotControl( userAgent, TimeSpan.Zero ) );
-                Assert.Equal( userAgent, error.UserAgent );
+                Assert.EndsWith( Environment.NewLine + userAgent, error.Message );
             }
-
-            Assert.Contains( "Test Bot", new InvalidUserAgentException( "Test Bot" ).Message );
         }
 
         [Fact]
