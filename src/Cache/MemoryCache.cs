@@ -48,7 +48,11 @@ namespace RobotRules.Cache
 
         #region Construction
 
-        public MemoryCache() { }
+        /// <summary>
+        /// Keeps each entry for a day, the longest a robots.txt file is usually cached.
+        /// </summary>
+        public MemoryCache()
+            : this( TimeSpan.FromDays( 1 ) ) { }
 
         /// <summary>
         /// A timeout of one hour means each entry expires one hour after it was added or updated.

@@ -48,6 +48,12 @@ namespace RobotRules.Tests
                 Assert.False( cache.Exists( other ) );
                 Assert.Null( cache.GetFile( other ) );
             }
+
+            using ( var defaultCache = new MemoryCache() )
+            {
+                defaultCache.Add( Url, new[] { "line" } );
+                Assert.Equal( new[] { "line" }, defaultCache.GetFile( Url ) );
+            }
         }
 
         [Fact]
