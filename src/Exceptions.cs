@@ -37,6 +37,12 @@ namespace RobotRules
         /// </param>
         protected RobotException( string message, Exception inner )
             : base( message, inner ) { }
+
+        /// <summary>
+        /// Deserialization constructor.
+        /// </summary>
+        protected RobotException( SerializationInfo info, StreamingContext context )
+            : base( info, context ) { }
     }
 
     #endregion
@@ -127,6 +133,15 @@ namespace RobotRules
             : base( message, inner ) 
         {
             ContentType = contentType;
+        }
+
+        /// <summary>
+        /// Deserialization constructor: reads ContentType back from the key GetObjectData writes.
+        /// </summary>
+        protected ContentTypeException( SerializationInfo info, StreamingContext context )
+            : base( info, context )
+        {
+            ContentType = info.GetString( "ContentType" );
         }
         #endregion
 
@@ -259,6 +274,15 @@ namespace RobotRules
             Address = address;
         }
 
+        /// <summary>
+        /// Deserialization constructor: reads Address back from the key GetObjectData writes.
+        /// </summary>
+        protected DownloadFailedException( SerializationInfo info, StreamingContext context )
+            : base( info, context )
+        {
+            Address = (Uri)info.GetValue( "Address", typeof( Uri ) );
+        }
+
         #endregion
 
         #region Serialization
@@ -297,6 +321,8 @@ namespace RobotRules
             : base( message ) { }
         public HtmlMetaParseException( string message, Exception inner ) 
             : base( message, inner ) { }
+        protected HtmlMetaParseException( SerializationInfo info, StreamingContext context )
+            : base( info, context ) { }
 
         #endregion
     }
@@ -396,6 +422,15 @@ namespace RobotRules
             : base( message, inner ) 
         {
             UserAgent = userAgent;
+        }
+
+        /// <summary>
+        /// Deserialization constructor: reads UserAgent back from the key GetObjectData writes.
+        /// </summary>
+        protected InvalidUserAgentException( SerializationInfo info, StreamingContext context )
+            : base( info, context )
+        {
+            UserAgent = info.GetString( "UserAgent" );
         }
 
         #endregion

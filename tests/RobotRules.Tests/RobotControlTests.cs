@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -76,7 +78,11 @@ namespace RobotRules.Tests
             using ( var control = new RobotControl( "TestBot", TimeSpan.Zero ) )
             {
                 using ( var html = new RobotsServer( 200, "text/html", "<html></html>" ) )
-                    Assert.Equal( "text/html", Assert.Throws<ContentTypeException>( () => control.IsAllowed( html.Page( "a" ) ) ).ContentType );
+                {
+                    var wrongType = Assert.Throws<ContentTypeException>( () => control.IsAllowed( html.Page( "a" ) ) );
+                    Assert.Equal( "text/html", wrongType.ContentType );
+                    Assert.Equal( "text/html", RoundTrip( wrongType ).ContentType );
+                }
 
                 using ( var notFound = new RobotsServer( 404, "text/plain", "" ) )
                     Assert.True( control.IsAllowed( notFound.Page( "a" ) ) );
@@ -85,13 +91,28 @@ namespace RobotRules.Tests
                     Assert.False( control.IsAllowed( forbidden.Page( "a" ) ) );
 
                 using ( var failing = new RobotsServer( 503, "text/plain", "" ) )
-                    Assert.Throws<DownloadFailedException>( () => control.IsAllowed( failing.Page( "a" ) ) );
+                {
+                    var unavailable = Assert.Throws<DownloadFailedException>( () => control.IsAllowed( failing.Page( "a" ) ) );
+                    Assert.Equal( unavailable.Address, RoundTrip( unavailable ).Address );
+                }
 
                 var closed = new Uri( "http://127.0.0.1:" + RobotsServer.FreePort() + "/page" );
                 var error = Assert.Throws<DownloadFailedException>( () => control.IsAllowed( closed ) );
                 Assert.Contains( closed.GetLeftPart( UriPartial.Authority ) + "/robots.txt", error.Message );
                 Assert.NotNull( error.InnerException );
             }
+        }
+
+        /// <summary>
+        /// Serializes an exception and reads it back, as when it crosses a process boundary.
+        /// </summary>
+        private static T RoundTrip<T>( T error )
+        {
+            var serializer = new DataContractSerializer( typeof( T ) );
+            var stream = new MemoryStream();
+            serializer.WriteObject( stream, error );
+            stream.Position = 0;
+            return (T)serializer.ReadObject( stream );
         }
 
         [Fact]
@@ -101,6 +122,7 @@ namespace RobotRules.Tests
             {
                 var error = Assert.Throws<InvalidUserAgentException>( () => new RobotControl( userAgent, TimeSpan.Zero ) );
                 Assert.EndsWith( Environment.NewLine + userAgent, error.Message );
+                Assert.Equal( userAgent, RoundTrip( error ).UserAgent );
             }
         }
 
