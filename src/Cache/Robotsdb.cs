@@ -16,6 +16,7 @@ namespace RobotRules.Cache
 
         private void Connect()
         {
+            m_connection?.Dispose();
             m_connection = new SQLiteConnection(m_connectionString);
             m_connection.Open();
         }
@@ -49,7 +50,7 @@ namespace RobotRules.Cache
             CheckConnection();
             // Nothing here checks whether the url is already stored, so call CheckExist first and
             // use Update if it is.
-            SQLiteCommand cmd = new SQLiteCommand("INSERT INTO Cache(url, file, date) VALUES(@url, @file, @date)",m_connection);
+            using SQLiteCommand cmd = new SQLiteCommand("INSERT INTO Cache(url, file, date) VALUES(@url, @file, @date)",m_connection);
 
             cmd.Parameters.Add(new SQLiteParameter("@url", System.Data.DbType.String));
             cmd.Parameters.Add(new SQLiteParameter("@file", System.Data.DbType.String));
@@ -76,7 +77,7 @@ namespace RobotRules.Cache
             }
 
             CheckConnection();
-            SQLiteCommand cmd = new SQLiteCommand("DELETE FROM Cache WHERE url = @url", m_connection);
+            using SQLiteCommand cmd = new SQLiteCommand("DELETE FROM Cache WHERE url = @url", m_connection);
 
             cmd.Parameters.Add(new SQLiteParameter("@url", System.Data.DbType.String));
             cmd.Parameters["@url"].Value = url;
@@ -93,7 +94,7 @@ namespace RobotRules.Cache
 
             CheckConnection();
 
-            SQLiteCommand cmd = new SQLiteCommand("SELECT date FROM Cache WHERE url = @url", m_connection);
+            using SQLiteCommand cmd = new SQLiteCommand("SELECT date FROM Cache WHERE url = @url", m_connection);
 
             cmd.Parameters.Add(new SQLiteParameter("@url", System.Data.DbType.String));
             cmd.Parameters["@url"].Value = url;
@@ -131,7 +132,7 @@ namespace RobotRules.Cache
             CheckConnection();
 
             // If the url is not stored, no row changes and no error is raised.
-            SQLiteCommand cmd = new SQLiteCommand("UPDATE Cache SET file = @file, date = @date WHERE url = @url", m_connection);
+            using SQLiteCommand cmd = new SQLiteCommand("UPDATE Cache SET file = @file, date = @date WHERE url = @url", m_connection);
 
             cmd.Parameters.Add(new SQLiteParameter("@file", System.Data.DbType.String));
             cmd.Parameters.Add(new SQLiteParameter("@date", System.Data.DbType.String));
@@ -156,7 +157,7 @@ namespace RobotRules.Cache
 
             CheckConnection();
 
-            SQLiteCommand cmd = new SQLiteCommand("SELECT * FROM Cache WHERE url = @url", m_connection);
+            using SQLiteCommand cmd = new SQLiteCommand("SELECT * FROM Cache WHERE url = @url", m_connection);
             cmd.Parameters.Add(new SQLiteParameter("@url", System.Data.DbType.String));
             cmd.Parameters["@url"].Value = url;
 
@@ -181,7 +182,7 @@ namespace RobotRules.Cache
             string[] data = null;
             CheckConnection();
 
-            SQLiteCommand cmd = new SQLiteCommand("SELECT file FROM Cache WHERE url = @url", m_connection);
+            using SQLiteCommand cmd = new SQLiteCommand("SELECT file FROM Cache WHERE url = @url", m_connection);
 
             cmd.Parameters.Add(new SQLiteParameter("@url", System.Data.DbType.String));
             cmd.Parameters["@url"].Value = url;
@@ -209,7 +210,7 @@ namespace RobotRules.Cache
         {
             List<DatabaseDatas> datacollections = new List<DatabaseDatas>();
             CheckConnection();
-            SQLiteCommand cmd = new SQLiteCommand("SELECT * FROM Cache", m_connection);
+            using SQLiteCommand cmd = new SQLiteCommand("SELECT * FROM Cache", m_connection);
             cmd.CommandType = System.Data.CommandType.Text;
 
             using (SQLiteDataReader dr = cmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection))
