@@ -70,7 +70,7 @@ namespace RobotRules
                 return true;
 
             var robotsAddress = new Uri( address.GetLeftPart( UriPartial.Authority ) + ROBOTS_PATH );
-            var lines = _cache.Exists( robotsAddress ) ? _cache.GetFile( robotsAddress ) : null;
+            var lines = _cache.GetFile( robotsAddress );
 
             if ( lines == null || lines.Length == 0 )
             {
@@ -121,11 +121,7 @@ namespace RobotRules
                     return body.Split( new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None );
                 }
             }
-            catch ( HttpRequestException e )
-            {
-                throw new DownloadFailedException( robotsAddress, e );
-            }
-            catch ( TaskCanceledException e )
+            catch ( Exception e ) when ( e is HttpRequestException || e is TaskCanceledException )
             {
                 throw new DownloadFailedException( robotsAddress, e );
             }
