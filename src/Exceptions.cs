@@ -195,9 +195,7 @@ namespace RobotRules
 
                 // Appends the address on its own line to whatever base message was supplied. For
                 // example, "The download failed." followed by a new line and the address.
-                var message = base.Message + Environment.NewLine + Address;
-
-                return message;
+                return base.Message + Environment.NewLine + Address;
             }
         }
 
@@ -356,9 +354,7 @@ namespace RobotRules
                 Contract.Ensures( Contract.Result<string>() != null );
 
                 // For example, the default message followed by a new line and the rejected token.
-                var message = base.Message + Environment.NewLine + UserAgent;
-
-                return message;
+                return base.Message + Environment.NewLine + UserAgent;
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics.Contracts;
 using System.Linq;
 using System.Runtime.Caching;
 
@@ -95,8 +94,7 @@ namespace RobotRules.Cache
 
             if ( value != null )
             {
-                var memCacheValue = (MemoryCacheValue)value;
-                return memCacheValue.Date;
+                return ( (MemoryCacheValue)value ).Date;
             }
 
             return null;
@@ -117,9 +115,7 @@ namespace RobotRules.Cache
 
             // A true result does not guarantee a later GetFile returns lines, because the entry
             // can expire between the two calls.
-            var exists = _memoryCache.Contains( url.AbsoluteUri );
-
-            return exists;
+            return _memoryCache.Contains( url.AbsoluteUri );
         }
 
         public string[] GetFile( Uri url )
@@ -130,8 +126,7 @@ namespace RobotRules.Cache
 
             if ( value != null )
             {
-                var memCacheValue = (MemoryCacheValue)value;
-                return memCacheValue.Value;
+                return ( (MemoryCacheValue)value ).Value;
             }
 
             // Null means the URI is absent or expired. Stored content is never empty because Add
