@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -47,7 +48,7 @@ namespace RobotRules
                 throw new InvalidUserAgentException( userAgent );
 
             _userAgent = userAgent;
-            _cache = cacheTimeout > TimeSpan.Zero ? (ICache)new MemoryCache( cacheTimeout ) : new NoCache();
+            _cache = cacheTimeout > TimeSpan.Zero ? new MemoryCache( cacheTimeout ) : new NoCache();
             _httpClient = new HttpClient();
             _httpClient.DefaultRequestHeaders.TryAddWithoutValidation( "User-Agent", userAgent );
         }
@@ -100,10 +101,10 @@ namespace RobotRules
             {
                 using ( var response = _httpClient.GetAsync( robotsAddress ).GetAwaiter().GetResult() )
                 {
-                    var status = (int)response.StatusCode;
-
-                    if ( status == 401 || status == 403 )
+                    if ( response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == HttpStatusCode.Forbidden )
                         return DISALLOW_ALL;
+
+                    var status = (int)response.StatusCode;
 
                     if ( status >= 400 && status < 500 )
                         return new string[0];
